@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace QuasaRa.Tests
@@ -40,6 +41,8 @@ namespace QuasaRa.Tests
             Assert.Equal(3.0, table.Rows[0]["PRICE"]);
             Assert.Equal(new List<string> { "Pen", "Ink" }, Getid.GetCustomlist("select NAME from Product order by ID", null));
             Assert.Equal("2", Getid.ExecuteScalar("select count(*) from Product", null, "t"));
+            Assert.Null(Getid.ExecuteScalar("select NAME from Product where ID = 9", null, "t"));
+            Parallel.For(0, 40, i => Assert.Equal("Pen", Getid.GetCustomlist("select NAME from Product where ID = 1", null)[0]));
         }
 
         [Fact]

@@ -15,6 +15,7 @@ namespace QuasaRa
 {
     public class Getid
     {
+        [ThreadStatic]
         private static SqlConnection con1 = new SqlConnection(Sql_Connection_.ConnectionString);
         public delegate void sendmail(string recipient, string subject, string body, string[] CC, string[] BCC);
         public delegate void Resender(string id, string recipient, string subject, string body, string[] CC, string[] BCC);
@@ -818,7 +819,7 @@ namespace QuasaRa
                     }
                 }
 
-                string returns = command.ExecuteScalar().ToString();
+                string returns = command.ExecuteScalar()?.ToString();
 
 
                 con1.Close();
