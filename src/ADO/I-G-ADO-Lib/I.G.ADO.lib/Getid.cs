@@ -378,22 +378,22 @@ namespace QuasaRa
             {
                 con1 = new SqlConnection(Sql_Connection_.ConnectionString);
                 if (string.IsNullOrWhiteSpace(SenderEmail)) { LoadEmailSetting(); }
-                string querympa = "";
+                string logquery = "";
                 List<SqlParameter> logparameter = new List<SqlParameter>();
                 try
                 {
 
-                    SmtpClient Emsprt = new SmtpClient();
-                    Emsprt.Host = SMTPHost;
-                    Emsprt.Port = int.Parse(SenderPort);
-                    Emsprt.Credentials = new NetworkCredential(SenderEmail, SenderPassword);
+                    SmtpClient smtpClient = new SmtpClient();
+                    smtpClient.Host = SMTPHost;
+                    smtpClient.Port = int.Parse(SenderPort);
+                    smtpClient.Credentials = new NetworkCredential(SenderEmail, SenderPassword);
                     if (SSL.ToLower() == "true")
                     {
-                        Emsprt.EnableSsl = true;
+                        smtpClient.EnableSsl = true;
                     }
                     else
                     {
-                        Emsprt.EnableSsl = false;
+                        smtpClient.EnableSsl = false;
                     }
                     MailMessage message = new MailMessage();
                     message.From = new MailAddress(SenderEmail, DisplayName);
@@ -404,17 +404,17 @@ namespace QuasaRa
                     message.IsBodyHtml = true;
                     message.Body = body;
 
-                    Emsprt.Send(message);
+                    smtpClient.Send(message);
                     message = null;
                     logparameter = EmailLogParameters(recipient, subject, body);
-                    querympa = "insert into  emaillog values(@ID,@RECIPIENT,@SUBJECT,@BODY,@LOGDATE,'Y')";
+                    logquery = "insert into  emaillog values(@ID,@RECIPIENT,@SUBJECT,@BODY,@LOGDATE,'Y')";
                 }
                 catch (Exception)
                 {
                     logparameter = EmailLogParameters(recipient, subject, body);
-                    querympa = "insert into  emaillog values(@ID,@RECIPIENT,@SUBJECT,@BODY,@LOGDATE,'N')";
+                    logquery = "insert into  emaillog values(@ID,@RECIPIENT,@SUBJECT,@BODY,@LOGDATE,'N')";
                 }
-                finally { ExecuteNonQuery(querympa, logparameter); }
+                finally { ExecuteNonQuery(logquery, logparameter); }
 
             }
             catch (Exception) { }
@@ -438,19 +438,19 @@ namespace QuasaRa
             {
                 con1 = new SqlConnection(Sql_Connection_.ConnectionString);
                 if (string.IsNullOrWhiteSpace(SenderEmail)) { LoadEmailSetting(); }
-                SqlConnection conmpa = new SqlConnection(ConfigurationManager.ConnectionStrings["con"].ToString());
+                SqlConnection configcon = new SqlConnection(ConfigurationManager.ConnectionStrings["con"].ToString());
 
-                SmtpClient Emsprt = new SmtpClient();
-                Emsprt.Host = SMTPHost;
-                Emsprt.Port = int.Parse(SenderPort);
-                Emsprt.Credentials = new NetworkCredential(SenderEmail, SenderPassword);
+                SmtpClient smtpClient = new SmtpClient();
+                smtpClient.Host = SMTPHost;
+                smtpClient.Port = int.Parse(SenderPort);
+                smtpClient.Credentials = new NetworkCredential(SenderEmail, SenderPassword);
                 if (SSL.ToLower() == "true")
                 {
-                    Emsprt.EnableSsl = true;
+                    smtpClient.EnableSsl = true;
                 }
                 else
                 {
-                    Emsprt.EnableSsl = false;
+                    smtpClient.EnableSsl = false;
                 }
                 MailMessage message = new MailMessage();
                 message.From = new MailAddress(SenderEmail, DisplayName);
@@ -461,7 +461,7 @@ namespace QuasaRa
                 message.IsBodyHtml = true;
                 message.Body = body;
 
-                Emsprt.Send(message);
+                smtpClient.Send(message);
                 message = null;
                 List<SqlParameter> updateparameter = new List<SqlParameter>();
                 updateparameter.Add(new SqlParameter("@ID", (object)id ?? DBNull.Value));
