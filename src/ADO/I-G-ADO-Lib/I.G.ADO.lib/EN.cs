@@ -95,8 +95,7 @@ namespace QuasaRa
 
                 byte[] bytesEncrypted = AES_Encrypt(bytesToBeEncrypted, passwordBytes);
 
-                string result = Convert.ToBase64String(bytesEncrypted);
-                return result;
+                return Convert.ToBase64String(bytesEncrypted);
             }
             catch
             {
@@ -118,9 +117,7 @@ namespace QuasaRa
 
                 var bytesDecrypted = AES_Decrypt(bytesToBeDecrypted, passwordBytes);
 
-                string result = Encoding.UTF8.GetString(bytesDecrypted);
-
-                return result;
+                return Encoding.UTF8.GetString(bytesDecrypted);
             }
             catch
             {

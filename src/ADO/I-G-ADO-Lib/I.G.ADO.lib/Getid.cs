@@ -134,8 +134,7 @@ namespace QuasaRa
             {
                 millisecond = millstr;
             }
-            string stringid = datepart + hourpart + minutepart + secondpart + millisecond;
-            return stringid;
+            return datepart + hourpart + minutepart + secondpart + millisecond;
         }
         /// <summary>
         /// -------------with parameter---------------- 
@@ -226,7 +225,7 @@ namespace QuasaRa
                         }
                         else
                         {
-                            list.Add((dt.Rows[i][0].ToString()));
+                            list.Add(dt.Rows[i][0].ToString());
                         }
                     }
                     else
@@ -934,7 +933,7 @@ namespace QuasaRa
 
 
         /// <summary>
-        /// bulk copy diiferent tables
+        /// bulk copy different tables
         /// </summary>
         /// <param name="dictionary"></param>
         public static string BulkCopy(Dictionary<string, DataTable> dictionary)
